@@ -91,9 +91,10 @@ namespace AN_Extractor
         public void ExtractByOffset(string txtRecordTypes, string txtPositions, string txtStartIndex, string txtEndIndex)
         {
             string timestamp = FileIO.TimeStamp;
-            // Only the first number in the start or end text is used.
-            int startPoint = string.IsNullOrEmpty(txtStartIndex) ? 0 : GetIntListFromString(txtStartIndex).ToList()[0];
-            int? endPoint = string.IsNullOrEmpty(txtEndIndex) ? null : (int?)GetIntListFromString(txtEndIndex).ToList()[0];
+            // Only the first number in the start or end text is used; text with no number counts as
+            // empty.
+            int startPoint = string.IsNullOrEmpty(txtStartIndex) ? 0 : GetIntListFromString(txtStartIndex).FirstOrDefault();
+            int? endPoint = string.IsNullOrEmpty(txtEndIndex) ? null : GetIntListFromString(txtEndIndex).Select(n => (int?)n).FirstOrDefault();
 
             if (!string.IsNullOrEmpty(txtRecordTypes))
             {
@@ -228,9 +229,8 @@ namespace AN_Extractor
         {
             if (position >= Records.Count || position < 0) return;
 
-            // The name carries no counter, so two records of the same type in one call land on the
-            // same file name.
-            string fileName = string.Format("Extracted Record Type {0}.bin", Records[position].Record.RecordType);
+            string fileName = string.Format("Extracted Record Type {0}_{1}.bin", Records[position].Record.RecordType,
+                position);
             OutputData(timeStamp, fileName, Records[position].Record.Data);
         }
 

@@ -48,7 +48,12 @@ namespace AN_Extractor
 
         private void BtnExtractByOffset_OnClick(object sender, RoutedEventArgs e)
         {
-            _extractor.ExtractByOffset(TxtExtractByOffsetRecordTypes.Text, TxtExtractByOffsetByPosition.Text, TxtOffsetStart.Text, TxtExtractByOffsetLength.Text);
+            var byRecordType = DetermineRadioButtonState(RdioExtractByOffsetByRecordType);
+            var byLength = DetermineRadioButtonState(RdioExtractByOffsetLength);
+
+            _extractor.ExtractByOffset(byRecordType ? TxtExtractByOffsetRecordTypes.Text : String.Empty,
+                                       byRecordType ? String.Empty : TxtExtractByOffsetByPosition.Text, TxtOffsetStart.Text,
+                                       byLength ? TxtExtractByOffsetLength.Text : String.Empty);
             TxtExtractByOffsetRecordTypes.Text = Extractor.GetCleanedUpValue(TxtExtractByOffsetRecordTypes.Text, false);
             // The offset start and length are cleaned with true, while the positions and record
             // types are cleaned with false.
@@ -81,7 +86,7 @@ namespace AN_Extractor
             OpenFileDialog dlg = FileIO.OpenFileDialog(false, DefaultAn2,
                                                        FileTypesAn2All);
             var res = dlg.ShowDialog();
-            if (res != DialogResult.OK)
+            if (res != System.Windows.Forms.DialogResult.OK)
             {
                 return;
             }
@@ -91,9 +96,8 @@ namespace AN_Extractor
             SetImageViewToDefault();
 
             // A new extractor is built for each opened file so records from the previous
-            // transaction are not kept. Its output path starts from the extractor's own default
-            // again.
-            _extractor = new Extractor();
+            // transaction are not kept. It keeps the output path that TxtOutputPath shows.
+            _extractor = new Extractor { OutputPath = TxtOutputPath.Text };
             _extractor.Parse(dlg.FileName);
 
             TxtCurrentTransactionPath.Text = dlg.FileName;
@@ -123,7 +127,7 @@ namespace AN_Extractor
             var res = dlg.ShowDialog();
 
             // A cancelled dialog or a folder that no longer exists keeps the previous output path.
-            if (res != DialogResult.OK || !Directory.Exists(dlg.SelectedPath))
+            if (res != System.Windows.Forms.DialogResult.OK || !Directory.Exists(dlg.SelectedPath))
             {
                 return;
             }
@@ -216,9 +220,9 @@ namespace AN_Extractor
         }
 
         /// <summary>
-        /// Only the position box is enabled here because DisableByOffset resets the options to By
-        /// Position and Until End. The length and record-type boxes follow their options' Checked
-        /// handlers.
+        /// The position box is enabled here only while By Position is checked, as DisableByOffset
+        /// leaves it, so focusing the start box again after choosing By Record Type leaves it off.
+        /// The length and record-type boxes follow their options' Checked handlers.
         /// </summary>
         private void EnableByOffset()
         {
@@ -227,7 +231,10 @@ namespace AN_Extractor
             UI.EnableElement(RdioExtractByOffsetLength);
             UI.EnableElement(RdioExtractByOffsetByPosition);
             UI.EnableElement(RdioExtractByOffsetByRecordType);
-            UI.EnableElement(TxtExtractByOffsetByPosition);
+            if (DetermineRadioButtonState(RdioExtractByOffsetByPosition))
+            {
+                UI.EnableElement(TxtExtractByOffsetByPosition);
+            }
         }
 
         private void EnableByPosition()
