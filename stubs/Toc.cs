@@ -59,18 +59,16 @@ namespace GOV.CSD.ITL.NIST.Library_AN.Parser.Toc
             try
             {
                 Contents.Add(new TableItem(1, ReadLength(1, 0)));
-                TaggedFieldParser parser = new TaggedFieldParser(ByteUtilities.SubSection(data, 0, Contents[0].Length, true));
-                while (listedTypes == null && parser.CanParse())
+                TaggedRecord typeOne = new TaggedRecord(new List<TaggedField>()) { Data = ByteUtilities.SubSection(data, 0, Contents[0].Length, true) };
+                typeOne.Parse();
+                TraditionalField cnt = typeOne.GetFirstOccurrenceByNumber<TraditionalField>(3);
+                if (cnt != null)
                 {
-                    TaggedField field = parser.GetField();
-                    if (field.FieldNumber == 3)
-                    {
-                        // The first subfield counts the records; each other one is a record's type
-                        // and IDC.
-                        listedTypes = field.SubFields.Skip(1)
-                            .Select(sub => TaggedFieldParser.ParseNumber(sub.InformationItems[0].Data, 0, sub.InformationItems[0].Data.Length))
-                            .ToList();
-                    }
+                    // The first subfield counts the records; each other one is a record's type and
+                    // IDC.
+                    listedTypes = cnt.SubFields.Skip(1)
+                        .Select(sub => TaggedFieldParser.ParseNumber(sub.InformationItems[0].Data, 0, sub.InformationItems[0].Data.Length))
+                        .ToList();
                 }
 
                 long offset = 0;
