@@ -88,13 +88,13 @@ namespace AN_Extractor
             }
         }
 
-        public void ExtractByOffset(string txtRecordTypes, string txtPositions, string txtStartIndex, string txtEndIndex)
+        public void ExtractByOffset(string txtRecordTypes, string txtPositions, string txtStartIndex, string txtLength)
         {
             string timestamp = FileIO.TimeStamp;
-            // Only the first number in the start or end text is used; text with no number counts as
-            // empty.
+            // Only the first number in the start or length text is used; text with no number counts
+            // as empty.
             int startPoint = string.IsNullOrEmpty(txtStartIndex) ? 0 : GetIntListFromString(txtStartIndex).FirstOrDefault();
-            int? endPoint = string.IsNullOrEmpty(txtEndIndex) ? null : GetIntListFromString(txtEndIndex).Select(n => (int?)n).FirstOrDefault();
+            int? length = string.IsNullOrEmpty(txtLength) ? null : GetIntListFromString(txtLength).Select(n => (int?)n).FirstOrDefault();
 
             if (!string.IsNullOrEmpty(txtRecordTypes))
             {
@@ -102,7 +102,7 @@ namespace AN_Extractor
                 int counter = 0;
                 foreach (MetaDataRecord rec in Records.Where(rec => recordTypes.Contains((int)rec.Record.RecordType)))
                 {
-                    ExtractDataAfterOffset(timestamp, counter++, rec, startPoint, endPoint);
+                    ExtractDataAfterOffset(timestamp, counter++, rec, startPoint, length);
                 }
             }
             else if (!string.IsNullOrEmpty(txtPositions))
@@ -112,7 +112,7 @@ namespace AN_Extractor
                 // Positions outside the parsed records are dropped instead of throwing.
                 foreach (int pos in positions.Where(pos => pos >= 0 && pos < Records.Count))
                 {
-                    ExtractDataAfterOffset(timestamp, counter++, Records[pos], startPoint, endPoint);
+                    ExtractDataAfterOffset(timestamp, counter++, Records[pos], startPoint, length);
                 }
             }
         }
@@ -204,25 +204,25 @@ namespace AN_Extractor
             return counter;
         }
 
-        private void ExtractDataAfterOffset(string timeStamp, int counter, MetaDataRecord rec, int startPoint, int? endPoint = null)
+        private void ExtractDataAfterOffset(string timeStamp, int counter, MetaDataRecord rec, int startPoint, int? length = null)
         {
             string counterPath = string.Format("_{0}", counter);
 
-            // With no usable end, the length passed on is the record length minus the start, e.g.
-            // 100 bytes from start 10 gives 90.
-            int rangeEnd = rec.Record.Data.Length - startPoint;
+            // With no usable length, the length passed on is the record length minus the start,
+            // e.g. 100 bytes from start 10 gives 90.
+            int rangeLength = rec.Record.Data.Length - startPoint;
 
-            // An end beyond the record length is ignored and the default above is kept.
-            if (endPoint != null && endPoint <= rec.Record.Length)
+            // A length beyond the record length is ignored and the default above is kept.
+            if (length != null && length <= rec.Record.Length)
             {
-                rangeEnd = (int)endPoint;
+                rangeLength = (int)length;
             }
 
             string fileName = string.Format("Extracted Data From Record Type {0} ({1} to {2}){3}.bin",
-                rec.Record.RecordType, startPoint, rangeEnd, counterPath);
-            // The value written after "to" in the file name is the same number passed as the end
+                rec.Record.RecordType, startPoint, rangeLength, counterPath);
+            // The value written after "to" in the file name is the same number passed as the length
             // argument here.
-            OutputData(timeStamp, fileName, GOV.CSD.ITL.NIST.Library.ByteUtilities.SubSection(rec.Record.Data, (ulong)startPoint, (ulong)rangeEnd, true));
+            OutputData(timeStamp, fileName, GOV.CSD.ITL.NIST.Library.ByteUtilities.SubSection(rec.Record.Data, (ulong)startPoint, (ulong)rangeLength, true));
         }
 
         private void ExtractRecordByPosition(string timeStamp, int position)

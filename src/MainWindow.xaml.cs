@@ -73,10 +73,10 @@ namespace AN_Extractor
 
         private void BtnExtractByRecordType_OnClick(object sender, RoutedEventArgs e)
         {
-            // The flag passed is the state of First Only. Choosing All sends false.
-            var dataOnly = DetermineRadioButtonState(RdioByRecordFirstOnly);
+            // Choosing All sends false.
+            var firstOnly = DetermineRadioButtonState(RdioByRecordFirstOnly);
 
-            _extractor.ExtractByRecordType(TxtRecordType.Text, dataOnly);
+            _extractor.ExtractByRecordType(TxtRecordType.Text, firstOnly);
             TxtRecordType.Text = Extractor.GetCleanedUpValue(TxtRecordType.Text, false);
             DisplayCompleted();
         }

@@ -43,17 +43,17 @@ namespace AN_Extractor
             {
                 // The image types are the tagged types left after removing 1, 2, 9, 11, 12, 18, 98
                 // and 99.
-                List<uint> names = TaggedTypes.ToList();
-                names.Remove(1);
-                names.Remove(2);
-                names.Remove(9);
-                names.Remove(11);
-                names.Remove(12);
-                names.Remove(18);
-                names.Remove(98);
-                names.Remove(99);
+                List<uint> imageTypes = TaggedTypes.ToList();
+                imageTypes.Remove(1);
+                imageTypes.Remove(2);
+                imageTypes.Remove(9);
+                imageTypes.Remove(11);
+                imageTypes.Remove(12);
+                imageTypes.Remove(18);
+                imageTypes.Remove(98);
+                imageTypes.Remove(99);
 
-                return names.ToArray();
+                return imageTypes.ToArray();
             }
         }
 
