@@ -68,7 +68,7 @@ namespace AN_Extractor
         public void ExtractByFieldNumber(string txtFieldNumber, string txtFieldByNumberRecordType, bool selectRecordTypes, bool dataOnly)
         {
             // One timestamp per call gathers all files from that call into a single folder.
-            string timestamp = GOV.CSD.ITL.NIST.Library.FileIO.TimeStamp;
+            string timestamp = FileIO.TimeStamp;
             List<int> fieldNumbers = GetIntListFromString(txtFieldNumber).ToList();
             if (!IsAny(fieldNumbers)) return;
             if (selectRecordTypes)
@@ -222,7 +222,7 @@ namespace AN_Extractor
                 rec.Record.RecordType, startPoint, rangeLength, counterPath);
             // The value written after "to" in the file name is the same number passed as the length
             // argument here.
-            OutputData(timeStamp, fileName, GOV.CSD.ITL.NIST.Library.ByteUtilities.SubSection(rec.Record.Data, (ulong)startPoint, (ulong)rangeLength, true));
+            OutputData(timeStamp, fileName, ByteUtilities.SubSection(rec.Record.Data, (ulong)startPoint, (ulong)rangeLength, true));
         }
 
         private void ExtractRecordByPosition(string timeStamp, int position)

@@ -27,8 +27,7 @@ namespace AN_Extractor
             InitializeComponent();
             _extractor = new Extractor();
             TxtOutputPath.Text = _extractor.OutputPath;
-            // The text goes through String.Format, so any brace added to it must be doubled.
-            TxtSyntax.Text = String.Format("The following text input fields accept both a single value and multiple values."+Environment.NewLine+"The input fields strips out all non-numeric text."+Environment.NewLine+"For Example: \"01, 02 and 03\" and \"1, 2, 3\"  and \"1 2 3\" are all the same.");
+            TxtSyntax.Text = "The following text input fields accept both a single value and multiple values."+Environment.NewLine+"The input fields strips out all non-numeric text."+Environment.NewLine+"For Example: \"01, 02 and 03\" and \"1, 2, 3\"  and \"1 2 3\" are all the same.";
         }
 
         private void BtnExtractByFieldNumber_OnClick(object sender, RoutedEventArgs e)
